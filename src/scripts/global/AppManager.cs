@@ -88,7 +88,7 @@ public partial class AppManager : Node
 
     #region Register
 
-    public static void Register<T>(object module)
+    public static void Register<T>(T module)
     {
         if (_Instance.moduleReferences.ContainsKey(typeof(T)))
         {

@@ -35,8 +35,8 @@ public partial class Typer : Node
 		}
 		set
 		{
-			EmitSignal(SignalName.HealthDepleted, progress);
 			progress = value;
+			EmitSignal(SignalName.HealthDepleted, progress);
 		}
 	}
 
