@@ -12,7 +12,10 @@ namespace Godot;
 
 public class ExportAttribute : Attribute { }
 
-public class ExportCategoryAttribute(string name) : Attribute { }
+public class ExportCategoryAttribute : Attribute
+{
+	public ExportCategoryAttribute(string name) { }
+}
 
 public class SignalAttribute : Attribute { }
 

@@ -16,7 +16,7 @@ public partial class Wordpool : Control
 	private bool _spawning = false;
 	private double _spawnTimer = 0;
 
-	private IEnumerable<Wordhint> ActiveHints => WordHints.Where(hint => !WordHintsUnactiveQueue.Contains(hint)).ToList();
+	private IEnumerable<Wordhint> ActiveHints => WordHints.Where(hint => !WordHintsUnactiveQueue.Contains(hint));
 
 	public void Init()
 	{
@@ -52,16 +52,13 @@ public partial class Wordpool : Control
 		}
 	}
 
-	public int GetSwearwordScore(string word)
-	{
-		var matches = ActiveHints.Where(hint => hint.IsMatch(word)).ToList();
-		foreach (var hint in matches) hint.PlayMatchAnimation();
-		return matches.Count;
-	}
+	public int GetSwearwordScore(string word) => PlayMatches(hint => hint.IsMatch(word));
 
-	public int GetPositiveScore(string word)
+	public int GetPositiveScore(string word) => PlayMatches(hint => hint.IsAutoMatch(word));
+
+	private int PlayMatches(Func<Wordhint, bool> isMatch)
 	{
-		var matches = ActiveHints.Where(hint => hint.IsAutoMatch(word)).ToList();
+		var matches = ActiveHints.Where(isMatch).ToList();
 		foreach (var hint in matches) hint.PlayMatchAnimation();
 		return matches.Count;
 	}
