@@ -30,10 +30,11 @@ public static class ResourceLoader
 	// the scenes by path, filled by the start
 	public static readonly Dictionary<string, Func<Node>> Scenes = new();
 	private static readonly Dictionary<string, Resource> Requested = new();
+	private static readonly string ProjectRoot = FindProjectRoot();
 
 	public static T Load<T>(string path, string typeHint = null, CacheMode cacheMode = CacheMode.Reuse) where T : class
 	{
-		string file = Path.Combine(ProjectRoot(), path.Replace("res://", ""));
+		string file = Path.Combine(ProjectRoot, path.Replace("res://", ""));
 		Resource resource = Scenes.TryGetValue(path, out var build) ? new PackedScene(build)
 			: path.EndsWith(".png") && File.Exists(file) ? new Texture2D(File.ReadAllBytes(file))
 			: null;
@@ -57,7 +58,7 @@ public static class ResourceLoader
 		return resource;
 	}
 
-	private static string ProjectRoot()
+	private static string FindProjectRoot()
 	{
 		string dir = AppContext.BaseDirectory;
 		while (!File.Exists(Path.Combine(dir, "SwearWord.csproj"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
