@@ -39,8 +39,9 @@ static class Game
 		var stage = AppManager.GetModule<StageManager>();
 		for (int i = 0; i < 100 && stage.Active; i++)
 		{
+			string word = stage.ShownHints().FirstOrDefault();
 			if (stage.IsReversed) Program.Type(tree, "a");
-			else if (stage.ShownHints().Length > 0) Program.Type(tree, stage.ShownHints()[0]);
+			else if (word != null) Program.Type(tree, word);
 			else tree.Run(1);
 		}
 	}
