@@ -70,13 +70,14 @@ public class GameTests
 	{
 		var tree = Game.PlayToFight(2);
 		tree.WinFight();
-		tree.Run(10);
+		tree.Run(13);
 
 		var intermission = AppManager.GetModule<IntermissionManager>();
 		var music = AppManager.GetModule<MusicPlayer>();
 		Assert.Equal(AppManager.GetModule<GameManager>()._intermissionStages[2].WordsOverride, intermission.NewWordsTransition.WordList);
 		Assert.True(music.SwitchedPlayer.Playing);
 		Assert.True(intermission.ReceiverTransition.NoSignalScreen.Visible);
+		Assert.NotEmpty(intermission.NewWordsTransition.DisplayText.Text);
 		Assert.Equal(16, GameManager._availableSwearWords.Count);
 	}
 

@@ -56,16 +56,21 @@ public class Tween : GodotObject
 		return this;
 	}
 
-	// a property the target lacks is left alone
+	// as in Godot, a property the target lacks is an error and gives no tweener
 	public Tweener TweenProperty(GodotObject @object, string property, Variant finalVal, double duration)
 	{
 		var info = @object.GetType().GetProperty(string.Concat(property.Split('_').Select(word => char.ToUpper(word[0]) + word[1..])));
+		if (info == null)
+		{
+			GD.PushError($"The tweened property \"{property}\" does not exist in object \"{@object}\".");
+			return null;
+		}
 		object from = null;
 		return Append(new Tweener
 		{
 			Duration = duration,
-			Start = () => from = info?.GetValue(@object),
-			Apply = progress => info?.SetValue(@object, Lerp(from, finalVal.Obj, progress)),
+			Start = () => from = info.GetValue(@object),
+			Apply = progress => info.SetValue(@object, Lerp(from, finalVal.Obj, progress)),
 		});
 	}
 

@@ -1,6 +1,6 @@
 using Godot;
 
-public partial class ReceiverTransition : Node
+public partial class ReceiverTransition : Control
 {
 	public bool Intercepted { get; set; } = false;
 	[Export] public NewWords NewWordsVisuals { get; set; }
