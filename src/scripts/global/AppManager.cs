@@ -65,7 +65,7 @@ public partial class AppManager : Node
             await _Instance.ToSignal(Engine.GetMainLoop(), SceneTree.SignalName.ProcessFrame);
         }
 
-        process(Convert.ToSingle(1f));
+        process(1f);
         finished();
     }
 
@@ -80,7 +80,7 @@ public partial class AppManager : Node
             await _Instance.ToSignal(Engine.GetMainLoop(), SceneTree.SignalName.ProcessFrame);
         }
 
-        process(Convert.ToSingle(1f));
+        process(1f);
         finished();
     }
 

@@ -38,7 +38,7 @@ public partial class OpponentVisuals : Control
         Phases[0].Texture = ResourceLoader.Load<Texture2D>(srcFolder + "/phase_1.png", cacheMode:ResourceLoader.CacheMode.Reuse);
         Phases[1].Texture = ResourceLoader.Load<Texture2D>(srcFolder + "/phase_2.png", cacheMode:ResourceLoader.CacheMode.Reuse);
         Phases[2].Texture = ResourceLoader.Load<Texture2D>(srcFolder + "/phase_3.png", cacheMode:ResourceLoader.CacheMode.Reuse);
-        var ratio = (float)bg.GetWidth()/(float)bg.GetHeight();
+        var ratio = (float)bg.GetWidth()/bg.GetHeight();
         Container.Ratio = ratio;
         ContainerBG.Ratio = ratio;
         
@@ -120,7 +120,7 @@ public partial class OpponentVisuals : Control
 
     void SetShaderHit(float progress)
     {
-        var value = Mathf.Sin((float)progress);
+        var value = Mathf.Sin(progress);
 
         var mat = Phases[0].Material as ShaderMaterial;
         mat.SetShaderParameter("levels", new Vector3(0,1,Mathf.Lerp(1,0.2f,value)));

@@ -24,7 +24,7 @@ public partial class Wordhint : RichTextLabel
 
 
 
-        float tweentime = _decayTime / (float)_movementSteps;
+        float tweentime = _decayTime / _movementSteps;
 
         for (int i = 0; i <= _movementSteps; i++)
         {
@@ -49,7 +49,6 @@ public partial class Wordhint : RichTextLabel
     {
         _active = false;
         var pos = this.Position;
-        var color = this.Modulate;
         ActiveTween.Stop();
 
 
