@@ -30,18 +30,18 @@ public static class VectorUtils
 	public static Quaternion QuaternionLookRotation(Vector3 forward, Vector3 up)
 	{
 		// Normalize Vectors
-		Vector3 vector = forward.Normalized();
-		Vector3 vector2 = up.Cross(vector).Normalized();
-		Vector3 vector3 = vector.Cross(vector2);
-		float m00 = vector2.X;
-		float m01 = vector2.Y;
-		float m02 = vector2.Z;
-		float m10 = vector3.X;
-		float m11 = vector3.Y;
-		float m12 = vector3.Z;
-		float m20 = vector.X;
-		float m21 = vector.Y;
-		float m22 = vector.Z;
+		Vector3 zAxis = forward.Normalized();
+		Vector3 xAxis = up.Cross(zAxis).Normalized();
+		Vector3 yAxis = zAxis.Cross(xAxis);
+		float m00 = xAxis.X;
+		float m01 = xAxis.Y;
+		float m02 = xAxis.Z;
+		float m10 = yAxis.X;
+		float m11 = yAxis.Y;
+		float m12 = yAxis.Z;
+		float m20 = zAxis.X;
+		float m21 = zAxis.Y;
+		float m22 = zAxis.Z;
 
 		float sum = m00 + m11 + m22;
 		var quaternion = new Quaternion();
@@ -57,30 +57,30 @@ public static class VectorUtils
 		}
 		if (m00 >= m11 && m00 >= m22)
 		{
-			float num10 = (float)Math.Sqrt(1f + m00 - m11 - m22);
-			float num8 = 0.5f / num10;
-			quaternion.X = 0.5f * num10;
-			quaternion.Y = (m01 + m10) * num8;
-			quaternion.Z = (m02 + m20) * num8;
-			quaternion.W = (m12 - m21) * num8;
+			float xRoot = (float)Math.Sqrt(1f + m00 - m11 - m22);
+			float xScale = 0.5f / xRoot;
+			quaternion.X = 0.5f * xRoot;
+			quaternion.Y = (m01 + m10) * xScale;
+			quaternion.Z = (m02 + m20) * xScale;
+			quaternion.W = (m12 - m21) * xScale;
 			return quaternion;
 		}
 		if (m11 > m22)
 		{
-			float num9 = (float)Math.Sqrt(1f + m11 - m00 - m22);
-			float num7 = 0.5f / num9;
-			quaternion.X = (m10 + m01) * num7;
-			quaternion.Y = 0.5f * num9;
-			quaternion.Z = (m21 + m12) * num7;
-			quaternion.W = (m20 - m02) * num7;
+			float yRoot = (float)Math.Sqrt(1f + m11 - m00 - m22);
+			float yScale = 0.5f / yRoot;
+			quaternion.X = (m10 + m01) * yScale;
+			quaternion.Y = 0.5f * yRoot;
+			quaternion.Z = (m21 + m12) * yScale;
+			quaternion.W = (m20 - m02) * yScale;
 			return quaternion;
 		}
-		float num6 = (float)Math.Sqrt(1f + m22 - m00 - m11);
-		float num5 = 0.5f / num6;
-		quaternion.X = (m20 + m02) * num5;
-		quaternion.Y = (m21 + m12) * num5;
-		quaternion.Z = 0.5f * num6;
-		quaternion.W = (m01 - m10) * num5;
+		float zRoot = (float)Math.Sqrt(1f + m22 - m00 - m11);
+		float zScale = 0.5f / zRoot;
+		quaternion.X = (m20 + m02) * zScale;
+		quaternion.Y = (m21 + m12) * zScale;
+		quaternion.Z = 0.5f * zRoot;
+		quaternion.W = (m01 - m10) * zScale;
 		return quaternion;
 	}
 }
